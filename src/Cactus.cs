@@ -1,0 +1,6 @@
+/// <summary>
+/// The rolling cactus flies, hurts and kills as a bullet does.
+/// </summary>
+public class Cactus : Bullet
+{
+}
