@@ -734,20 +734,20 @@ public class GameManager : MonoBehaviour
 
     public void PowerOptionOne(Button btn)
     {
-        SelectPower(GameFunction.AllPowers[TempAllPower[0]]);
         StartCoroutine(PowerPanel(false));
+        SelectPower(GameFunction.AllPowers[TempAllPower[0]]);
     }
 
     public void PowerOptionTwo(Button btn)
     {
-        SelectPower(GameFunction.AllPowers[TempAllPower[1]]);
         StartCoroutine(PowerPanel(false));
+        SelectPower(GameFunction.AllPowers[TempAllPower[1]]);
     }
 
     public void PowerOptionThree(Button btn)
     {
-        SelectPower(GameFunction.AllPowers[TempAllPower[2]]);
         StartCoroutine(PowerPanel(false));
+        SelectPower(GameFunction.AllPowers[TempAllPower[2]]);
     }
 
     public void OnPointerEnterOne(Image img)
