@@ -162,7 +162,7 @@ public static class Game
 
     /// <summary>
     /// What the scene's buttons and pointer events call: GameManager's public handler with its button or
-    /// level image, taken only while that is on screen.
+    /// level image, taken only while that is on screen and, for a button, interactable.
     /// </summary>
     public static bool Click(string name)
     {
@@ -177,7 +177,7 @@ public static class Game
             int i = Array.FindIndex(new[] { "One", "Two", "Three" }, name.EndsWith);
             Type type = handler.GetParameters()[0].ParameterType;
             target = type == typeof(Button) ? Manager._UI.PowerButtons[i] : type == typeof(Image) ? Manager._UI.PowerLevels[i] : null;
-            if (target == null || !target.gameObject.activeInHierarchy)
+            if (target == null || !target.gameObject.activeInHierarchy || target is Button button && !button.interactable)
             {
                 return false;
             }

@@ -242,7 +242,9 @@ public class GameManager : MonoBehaviour
             SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
         }
 
-        if (Input.GetKeyDown(KeyCode.Escape))
+        // Escape is ignored while the power choice, stage-completed or end panel is open, so the
+        // pause panel cannot unpause the game behind it.
+        if (Input.GetKeyDown(KeyCode.Escape) && !_UI.XpUpPanel.activeSelf && !_UI.StageColpletedPanel.activeSelf && !_UI.EndPanel.activeSelf)
         {
             // The cursor is shown when the panel is about to open and hidden when it closes, read
             // before the panel state flips.
@@ -256,8 +258,8 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        // This runs every frame while health is at or below zero and the game is unpaused;
-        // EndFunction sets Pause on its first step, which stops further starts.
+        // This runs while health is at or below zero and the game is unpaused; EndFunction sets
+        // Pause at once, which stops further starts.
         if (Health <= 0 && !Pause)
         {
             StartCoroutine(EndFunction());
@@ -429,9 +431,9 @@ public class GameManager : MonoBehaviour
     IEnumerator Fire()
     {
         BulletSwap.transform.localEulerAngles = Vector3.zero;
-        // Integer division: with 6 projectiles each shot turns the spawner 60 degrees, giving one
-        // full circle per volley.
-        Angle = 360 / BulletProjection;
+        // With 6 projectiles each shot turns the spawner 60 degrees, giving one full circle per
+        // volley.
+        Angle = 360f / BulletProjection;
 
         for (int i = 1; i <= BulletProjection; i++)
         {
@@ -526,8 +528,8 @@ public class GameManager : MonoBehaviour
 
     IEnumerator HealthRegain()
     {
-        // Health is not capped here, so regeneration can lift it above _MaxHealth.
-        Health = Health + _Health;
+        // Regeneration stops at _MaxHealth.
+        Health = Mathf.Min(Health + _Health, _MaxHealth);
 
         _UI.HealthBar.DOFillAmount(Health / _MaxHealth, .25f);
         _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / 100f);
@@ -651,6 +653,7 @@ public class GameManager : MonoBehaviour
                         _UI.PowerButtons[i].transition = Selectable.Transition.SpriteSwap;
                         ss.highlightedSprite = GameFunction.AllPowers[TempAllPower[i]].PowerSelectionHoverSprite;
                         _UI.PowerButtons[i].spriteState = ss;
+                        _UI.PowerButtons[i].interactable = true;
                         // Power levels are capped at 6, so PowerLevelUi needs at least seven
                         // sprites.
                         _UI.PowerLevels[i].sprite = GameFunction.AllPowers[TempAllPower[i]].PowerLevelUi[GameFunction.AllPowers[TempAllPower[i]].Level];
@@ -949,6 +952,11 @@ public class GameManager : MonoBehaviour
         else
         {
             Cursor.visible = false;
+            // The options stop taking clicks while the panel shrinks, so a choice is made once.
+            for (int i = 0; i < _UI.PowerButtons.Count; i++)
+            {
+                _UI.PowerButtons[i].interactable = false;
+            }
             _UI.XpUpPanel.transform.DOScale(0f, .65f).SetEase(Ease.OutBounce);
             // Waiting the full 0.65 s lets the shrink play before the panel is hidden.
             yield return new WaitForSeconds(.65f);
@@ -976,9 +984,9 @@ public class GameManager : MonoBehaviour
 
     IEnumerator EndFunction()
     {
+        Pause = true;
         // The end screen is set up a frame later than the health check.
         yield return new WaitForSeconds(0);
-        Pause = true;
         _UI.TopPanel.SetActive(false);
         _UI.ep_Level.text = Level.ToString();
         _UI.ep_Timel.text = string.Format("{0:00}:{1:00}", Minutes, Seconds);

@@ -33,6 +33,7 @@ namespace UnityEngine.UI
         public Image image;
         public Transition transition = Transition.ColorTint;
         public SpriteState spriteState;
+        public bool interactable = true;
     }
 
     public class Button : Selectable { }

@@ -373,6 +373,7 @@ namespace UnityEngine
         public static int FloorToInt(float f) => (int)Math.Floor(f);
 
         public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
+        public static float Min(float a, float b) => Math.Min(a, b);
     }
 
     public sealed class CreateAssetMenuAttribute : Attribute

@@ -192,6 +192,9 @@ public class GameTests
         LevelUp(gm);
         Assert.Equal("Level 1", gm._UI.LevelText.text);
         Assert.True(gm.Pause && Cursor.visible && gm._UI.XpUpPanel.activeSelf);
+        Game.Command("key Escape");
+        Game.Command("key Escape");
+        Assert.True(gm.Pause && Cursor.visible);
         Assert.Equal(0, gm._UI.XpBar.fillAmount);
         Assert.Equal(3, gm.TempAllPower.Distinct().Count());
         for (int i = 0; i < 3; i++)
@@ -210,6 +213,7 @@ public class GameTests
         LevelUp(gm);
         Powers power = gm.GameFunction.AllPowers[gm.TempAllPower[1]];
         Assert.True(Game.Click("PowerOptionTwo"));
+        Game.Click("PowerOptionTwo");
         Assert.True(power.Active);
         Assert.Equal(1, power.Level);
         Assert.Same(power.PowerUiIcon[0], gm._UI.AllPowersSprite[0].sprite);
