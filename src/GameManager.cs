@@ -216,7 +216,6 @@ public class GameManager : MonoBehaviour
                     // Health, like the stats set in DoSpawnEnemy, comes from the _Wave entry even
                     // for the second type, which was instantiated from _Wave + 1.
                     Agents[Agents.Count - 1].AgentHealth = GameFunction.wavesData.Enemies[GameFunction._Wave].EnemyHealth;
-                    Agents[Agents.Count - 1].AgentHealth = GameFunction.wavesData.Enemies[GameFunction._Wave].EnemyHealth;
                     Agents[Agents.Count - 1].Mat.material.color = new Color(1f, 1f, 1f, 1f);
                     // Tagging the spawn wave lets _Attack tell enemies of the current wave, which
                     // respawn, from older ones, which are removed.
