@@ -362,9 +362,7 @@ public class GameManager : MonoBehaviour
                             {
                                 Health = Health - (Agents[i].AgentDamage / 100);
                                 _UI.HealthBar.DOFillAmount(Health / _MaxHealth, .25f);
-                                // The colour gradient is sampled with Health / 100, while the bar
-                                // fill uses _MaxHealth; both are 100 here.
-                                _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / 100f);
+                                _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / _MaxHealth);
                                 ShieldSphere.SetActive(false);
                             }
                             Agents[i].Agent.isStopped = true;
@@ -382,7 +380,7 @@ public class GameManager : MonoBehaviour
                             {
                                 Health = Health - (Agents[i].AgentDamage / 100);
                                 _UI.HealthBar.DOFillAmount(Health / _MaxHealth, .25f);
-                                _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / 100f);
+                                _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / _MaxHealth);
                                 ShieldSphere.SetActive(false);
                             }
                             Agents[i].Agent.isStopped = true;
@@ -531,7 +529,7 @@ public class GameManager : MonoBehaviour
         Health = Mathf.Min(Health + _Health, _MaxHealth);
 
         _UI.HealthBar.DOFillAmount(Health / _MaxHealth, .25f);
-        _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / 100f);
+        _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / _MaxHealth);
         yield return new WaitForSeconds(.25f);
     }
 
