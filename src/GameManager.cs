@@ -823,34 +823,34 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    private void SelectPower(Powers index)
+    private void SelectPower(Powers power)
     {
-        if (!index.Active)
+        if (!power.Active)
         {
-            index.Active = true;
-            GameFunction.ActivePowers.Add(index);
+            power.Active = true;
+            GameFunction.ActivePowers.Add(power);
             // New powers take the next free icon slot and store it in _Index so later levels
             // update the same slot.
-            _UI.AllPowersSprite[GameFunction.ActivePowers.Count - 1].sprite = index.PowerUiIcon[index.Level];
-            index._Index = GameFunction.ActivePowers.Count - 1;
+            _UI.AllPowersSprite[GameFunction.ActivePowers.Count - 1].sprite = power.PowerUiIcon[power.Level];
+            power._Index = GameFunction.ActivePowers.Count - 1;
         }
         else
         {
-            if (index.PowerUiIcon.Count > index.Level)
+            if (power.PowerUiIcon.Count > power.Level)
             {
-                _UI.AllPowersSprite[index._Index].sprite = index.PowerUiIcon[index.Level];
+                _UI.AllPowersSprite[power._Index].sprite = power.PowerUiIcon[power.Level];
             }
         }
 
-        index.Level++;
+        power.Level++;
 
         // Levels stop at 6; each pick still calls the power's branch below.
-        if (index.Level > 6)
+        if (power.Level > 6)
         {
-            index.Level = 6;
+            power.Level = 6;
         }
 
-        if (index.Power._Powers == PowerList.m_Powers.SeedBomb)
+        if (power.Power._Powers == PowerList.m_Powers.SeedBomb)
         {
             SeedBomb = true;
 
@@ -859,52 +859,52 @@ public class GameManager : MonoBehaviour
             if (SeedBombProjection < 21)
             {
                 SeedBombProjection = SeedBombProjection + 2;
-                _SeedBombDamage = index.Damage + index.DamageIncreasePerLevel * index.Level;
+                _SeedBombDamage = power.Damage + power.DamageIncreasePerLevel * power.Level;
             }
         }
-        else if (index.Power._Powers == PowerList.m_Powers.Bullet)
+        else if (power.Power._Powers == PowerList.m_Powers.Bullet)
         {
             if (!Bullet)
             {
                 Bullet = true;
-                BulletPrefeb = index.Prefebs;
-                BulletSpeed = index.PrefebsSpeed;
-                BulletLifeTime = index.PrefebsLifeTime;
+                BulletPrefeb = power.Prefebs;
+                BulletSpeed = power.PrefebsSpeed;
+                BulletLifeTime = power.PrefebsLifeTime;
             }
 
-            BulletTime = index.PrefebsTime;
+            BulletTime = power.PrefebsTime;
 
-            if (index.PrefebsProjection < 21)
+            if (power.PrefebsProjection < 21)
             {
-                index.PrefebsProjection = index.PrefebsProjection + 2;
-                BulletProjection = index.PrefebsProjection;
-                _bulletDamage = index.Damage + index.DamageIncreasePerLevel * index.Level;
+                power.PrefebsProjection = power.PrefebsProjection + 2;
+                BulletProjection = power.PrefebsProjection;
+                _bulletDamage = power.Damage + power.DamageIncreasePerLevel * power.Level;
             }
         }
-        else if (index.Power._Powers == PowerList.m_Powers.CactusRoll)
+        else if (power.Power._Powers == PowerList.m_Powers.CactusRoll)
         {
             CactusRoll = true;
 
             if (CactusProjection < 5)
             {
                 CactusProjection++;
-                _CactusDamage = index.Damage + index.DamageIncreasePerLevel * index.Level;
+                _CactusDamage = power.Damage + power.DamageIncreasePerLevel * power.Level;
             }
         }
-        else if (index.Power._Powers == PowerList.m_Powers.HealthReg)
+        else if (power.Power._Powers == PowerList.m_Powers.HealthReg)
         {
             HealthReg = true;
             // Regeneration speeds up with level: PrefebsTime 10 at level 2 gives a tick every 5 s,
             // and the heal per tick adds to what earlier picks gave.
-            HealthRegTime = index.PrefebsTime / index.Level;
-            _Health = _Health + index.Damage + (index.Level * index.DamageIncreasePerLevel);
+            HealthRegTime = power.PrefebsTime / power.Level;
+            _Health = _Health + power.Damage + (power.Level * power.DamageIncreasePerLevel);
         }
-        else if (index.Power._Powers == PowerList.m_Powers.Shield)
+        else if (power.Power._Powers == PowerList.m_Powers.Shield)
         {
             Shield = true;
             // The shield recharge delay is half a second shorter than the power's PrefebsTime.
-            ShieldTime = index.PrefebsTime - .5f;
-            m_Shield = index.Damage + (index.Level * index.DamageIncreasePerLevel);
+            ShieldTime = power.PrefebsTime - .5f;
+            m_Shield = power.Damage + (power.Level * power.DamageIncreasePerLevel);
         }
 
         // Picking a power always unpauses and starts the next wave, unless the stage is done.
