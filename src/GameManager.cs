@@ -40,7 +40,7 @@ public class GameManager : MonoBehaviour
 
     public bool Pause = false;
 
-    private float _T = 1f;
+    private float a_Time = 1f;
 
     #region GameFunctions
 
@@ -137,7 +137,7 @@ public class GameManager : MonoBehaviour
     GameObject TempJames;
     int _index;
     public Collider[] _James;
-    bool Spawing = true;
+    bool Spawned = true;
     NavMeshTriangulation Triangulation;
 
     #endregion
@@ -181,9 +181,9 @@ public class GameManager : MonoBehaviour
 
     public IEnumerator EnemySpawn()
     {
-        // Spawing is false while the wave is being built; FixedUpdate skips steering until it
+        // Spawned is false while the wave is being built; FixedUpdate skips steering until it
         // turns true again at the end.
-        Spawing = false;
+        Spawned = false;
         // WaveRatio is _CurWave mod 10, so it cycles 0..9 and is doubled below to set how many of
         // the second enemy type spawn; e.g. wave 13 gives 3, then 6.
         GameFunction.WaveRatio = GameFunction._CurWave % 10;
@@ -225,7 +225,7 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        Spawing = true;
+        Spawned = true;
     }
 
     void Update()
@@ -326,7 +326,7 @@ public class GameManager : MonoBehaviour
     {
         if (!Pause)
         {
-            if (Agents.Count != 0 && Spawing)
+            if (Agents.Count != 0 && Spawned)
             {
                 for (int i = 0; i < Agents.Count; i++)
                 {
@@ -398,15 +398,15 @@ public class GameManager : MonoBehaviour
             Move();
 
             // Automatic attack and gem pickup run every 0.5 s, not every physics step.
-            if (_T <= 0)
+            if (a_Time <= 0)
             {
-                _T = .5f;
+                a_Time = .5f;
                 Attack();
                 CollectJames();
             }
             else
             {
-                _T -= Time.deltaTime;
+                a_Time -= Time.deltaTime;
             }
         }
         else
