@@ -107,7 +107,7 @@ public class GameManager : MonoBehaviour
     #region HealthRegain
 
     public bool HealthReg = false;
-    private float _Health;
+    private float HealthRegAmount;
     public float HealthRegTime;
     private float h_Time;
     private float _MaxHealth = 100;
@@ -526,7 +526,7 @@ public class GameManager : MonoBehaviour
     IEnumerator HealthRegain()
     {
         // Regeneration stops at _MaxHealth.
-        Health = Mathf.Min(Health + _Health, _MaxHealth);
+        Health = Mathf.Min(Health + HealthRegAmount, _MaxHealth);
 
         _UI.HealthBar.DOFillAmount(Health / _MaxHealth, .25f);
         _UI.HealthBar.color = _UI.HealthbarColor.Evaluate(Health / _MaxHealth);
@@ -897,7 +897,7 @@ public class GameManager : MonoBehaviour
             // Regeneration speeds up with level: PrefebsTime 10 at level 2 gives a tick every 5 s,
             // and the heal per tick adds to what earlier picks gave.
             HealthRegTime = power.PrefebsTime / power.Level;
-            _Health = _Health + power.Damage + (power.Level * power.DamageIncreasePerLevel);
+            HealthRegAmount = HealthRegAmount + power.Damage + (power.Level * power.DamageIncreasePerLevel);
         }
         else if (power.Power._Powers == PowerList.m_Powers.Shield)
         {
