@@ -989,11 +989,11 @@ public class GameManager : MonoBehaviour
         _UI.ep_Timel.text = string.Format("{0:00}:{1:00}", Minutes, Seconds);
         _UI.EndPanel.SetActive(true);
 
-        float X = 0f;
+        float alpha = 0f;
 
         // The end panel background fades from clear to half-opaque black over 0.65 s.
-        DOTween.To(() => X, x => X = x, 0.5f, 0.65f)
-        .OnUpdate(() => _UI.EndPanel.GetComponent<Image>().color = new Color(0f, 0f, 0f, X));
+        DOTween.To(() => alpha, x => alpha = x, 0.5f, 0.65f)
+        .OnUpdate(() => _UI.EndPanel.GetComponent<Image>().color = new Color(0f, 0f, 0f, alpha));
 
         _UI.EndPanel.transform.GetChild(0).localScale = Vector3.zero;
         _UI.EndPanel.transform.GetChild(0).DOScale(1f, .65f).SetEase(Ease.OutBounce);
