@@ -19,20 +19,17 @@ public class FadeController : MonoBehaviour
     {
         // Set the alpha channel to the start opacity and then fade it to the end opacity over duration seconds
 
-        var SpriteRenders = gameObject.GetComponentsInChildren<Graphic>();
-         // Covers every Graphic in the object and its children, including the root itself and
-         // inactive ones are skipped by default.
-         foreach (Graphic Spr in SpriteRenders)
-         {
-            Color color = Spr.color;
+        // Covers every Graphic of the object and its children, the root included; inactive ones
+        // are skipped.
+        foreach (Graphic graphic in gameObject.GetComponentsInChildren<Graphic>())
+        {
+            Color color = graphic.color;
             color.a = startOpacity;
-            Spr.color = color;
+            graphic.color = color;
 
-            // Read back after the start alpha is written, so the tween keeps the original RGB and
-            // only changes alpha.
-            Color localColor = Spr.color; 
-            localColor.a = endOpacity;
-            Spr.DOColor(localColor, duration);
-         }
+            // The tween keeps the original RGB and only changes alpha.
+            color.a = endOpacity;
+            graphic.DOColor(color, duration);
+        }
     }
 }
