@@ -9,7 +9,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The jobs of JOBS.md, one test each in its order, through GameManager in the example's scene.
+/// The game's jobs, one test each, through GameManager in the example's scene.
 /// </summary>
 public class GameTests
 {
